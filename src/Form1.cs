@@ -80,7 +80,7 @@ namespace 图片转换
                 // Keeps only three characters after the dot, so ".jpeg" becomes "jpe" and falls
                 // through to MemoryBmp; an extension shorter than three characters throws.
                 this.Filekname = Path.GetExtension(this.Filepatch).Substring(1, 3);
-                int index = this.Filepatch.LastIndexOf(@"\") + 1;
+                int index = this.Filepatch.LastIndexOf(Path.DirectorySeparatorChar) + 1;
                 this.ImageName = this.Filepatch.Substring(index);
             }
             // Also reached when the dialog is cancelled; a path from an earlier pick is then
@@ -92,9 +92,7 @@ namespace 图片转换
             Image image = Image.FromFile(this.Filepatch);
             MemoryStream stream = new MemoryStream();
             image.Save(stream, this.getimagetype(this.Filekname));
-            // GetBuffer returns the whole internal buffer, which can be longer than the written
-            // length, so the Base64 text may carry trailing zero bytes after the image data.
-            byte[] buffer = stream.GetBuffer();
+            byte[] buffer = stream.ToArray();
             this.UTF8 = buffer;
             string str = Convert.ToBase64String(buffer);
             StreamWriter writer = new StreamWriter(@"d://测试流.txt", false, System.Text.Encoding.UTF8, 0x80);
@@ -133,14 +131,14 @@ namespace 图片转换
             Bitmap img = new Bitmap(m);
             // Saved under the file name of the last picked file, so this works only after a pick
             // in this session and needs the img folder to exist.
-            string showP = Application.StartupPath + @"\img\" + this.ImageName+"";
+            string showP = Path.Combine(Application.StartupPath, "img", this.ImageName);
             img.Save(showP);
             sr.Close();
         }
 
         private void button3_Click(object sender, EventArgs e)
         {
-            Image img = Image.FromFile(Application.StartupPath + @"\img\" + this.ImageName + "");
+            Image img = Image.FromFile(Path.Combine(Application.StartupPath, "img", this.ImageName));
             Clipboard.SetDataObject(img);
         }
     }
