@@ -11,6 +11,7 @@ namespace 图片转换
     {
         private Button button1;
         private Button button2;
+        private Button button3;
         private PictureBox pictureBox1;
         private  string Filepatch;
         private  string Filekname;
@@ -36,6 +37,7 @@ namespace 图片转换
         {
             this.button1 = new Button();
             this.button2 = new Button();
+            this.button3 = new Button();
             this.pictureBox1 = new PictureBox();
             base.SuspendLayout();
             this.button1.Location = new Point(0x86, 20);
@@ -50,6 +52,12 @@ namespace 图片转换
             this.button2.TabIndex = 1;
             this.button2.Text = "显示图象";
             this.button2.Click += new EventHandler(this.button2_Click);
+            this.button3.Location = new Point(0x212, 20);
+            this.button3.Name = "button3";
+            this.button3.Size = new Size(130, 0x16);
+            this.button3.TabIndex = 3;
+            this.button3.Text = "复制图片";
+            this.button3.Click += new EventHandler(this.button3_Click);
             this.pictureBox1.Location = new Point(20, 70);
             this.pictureBox1.Name = "pictureBox1";
             this.pictureBox1.Size = new Size(660, 390);
@@ -58,6 +66,7 @@ namespace 图片转换
             this.AutoScaleBaseSize = new Size(6, 14);
             base.ClientSize = new Size(708, 0x1e1);
             base.Controls.Add(this.pictureBox1);
+            base.Controls.Add(this.button3);
             base.Controls.Add(this.button2);
             base.Controls.Add(this.button1);
             base.Name = "Form1";
