@@ -87,13 +87,14 @@ namespace 图片转换
         {
             using (Form1 form = this.ShowAndPick())
             {
-                MemoryStream expected = new MemoryStream();
+                MemoryStream stream = new MemoryStream();
                 using (Image image = Image.FromFile(this.picked))
                 {
-                    image.Save(expected, ImageFormat.Bmp);
+                    image.Save(stream, ImageFormat.Bmp);
                 }
-                Assert.Equal(Convert.ToBase64String(expected.ToArray()), File.ReadAllText(TextFile).Trim());
-                Assert.Equal(expected.ToArray(), form.UTF8);
+                byte[] expected = stream.ToArray();
+                Assert.Equal(Convert.ToBase64String(expected), File.ReadAllText(TextFile).Trim());
+                Assert.Equal(expected, form.UTF8);
                 Assert.Equal("pick.bmpx", form.ImageName);
             }
         }
