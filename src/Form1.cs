@@ -86,9 +86,7 @@ namespace 图片转换
             if (dialog.ShowDialog() == DialogResult.OK)
             {
                 this.Filepatch = dialog.FileName.ToString();
-                // Keeps only three characters after the dot, so ".jpeg" becomes "jpe" and falls
-                // through to MemoryBmp; an extension shorter than three characters throws.
-                this.Filekname = Path.GetExtension(this.Filepatch).Substring(1, 3);
+                this.Filekname = Path.GetExtension(this.Filepatch).TrimStart('.');
                 int index = this.Filepatch.LastIndexOf(Path.DirectorySeparatorChar) + 1;
                 this.ImageName = this.Filepatch.Substring(index);
             }
@@ -101,6 +99,7 @@ namespace 图片转换
             Image image = Image.FromFile(this.Filepatch);
             MemoryStream stream = new MemoryStream();
             image.Save(stream, this.getimagetype(this.Filekname));
+            image.Dispose();
             byte[] buffer = stream.ToArray();
             this.UTF8 = buffer;
             string str = Convert.ToBase64String(buffer);
@@ -121,33 +120,48 @@ namespace 图片转换
                     return System.Drawing.Imaging.ImageFormat.Gif;
 
                 case "JPG":
+                case "JPEG":
                     return System.Drawing.Imaging.ImageFormat.Jpeg;
             }
-            // Any extension other than BMP, GIF or JPG (for example PNG) ends up here.
-            return System.Drawing.Imaging.ImageFormat.MemoryBmp;
+            // Any extension other than BMP, GIF, JPG or JPEG (for example PNG) ends up here.
+            return System.Drawing.Imaging.ImageFormat.Png;
         }
         
         private void button2_Click(object sender, EventArgs e)
         {
             string s;
-            // Reads the file written by button1_Click; fails if that file is missing.
+            // Reads the file written by button1_Click; does nothing if that file is missing.
+            if (!File.Exists(@"d://测试流.txt"))
+            {
+                return;
+            }
             StreamReader sr = new StreamReader(@"d://测试流.txt", System.Text.Encoding.UTF8, true, 0x80);
             s = sr.ReadToEnd();
+            sr.Close();
             MemoryStream m = new MemoryStream(Convert.FromBase64String(s));
             // Both bitmaps read from the same stream; the PictureBox image needs the stream to
             // stay open for its lifetime.
             this.pictureBox1.Image = new Bitmap(m);
+            m.Position = 0;
             Bitmap img = new Bitmap(m);
             // Saved under the file name of the last picked file, so this works only after a pick
-            // in this session and needs the img folder to exist.
+            // in this session; the img folder is made when it is missing.
             string showP = Path.Combine(Application.StartupPath, "img", this.ImageName);
-            img.Save(showP);
-            sr.Close();
+            if (this.ImageName.Length > 0)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(showP));
+                img.Save(showP);
+            }
         }
 
         private void button3_Click(object sender, EventArgs e)
         {
-            Image img = Image.FromFile(Path.Combine(Application.StartupPath, "img", this.ImageName));
+            string path = Path.Combine(Application.StartupPath, "img", this.ImageName);
+            if (!File.Exists(path))
+            {
+                return;
+            }
+            Image img = Image.FromStream(new MemoryStream(File.ReadAllBytes(path)));
             Clipboard.SetDataObject(img);
         }
     }

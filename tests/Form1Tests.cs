@@ -13,16 +13,19 @@ namespace 图片转换
     public class Form1Tests
     {
         private const string TextFile = "d:/测试流.txt";
-        // Not an extension that Mono's file dialog makes thumbnails of (its thumbnail thread can
-        // deadlock the Open click); its first three letters still give BMP.
-        private readonly string picked = Path.GetFullPath("pick.bmpx");
+        // No extension, so Mono's file dialog makes no thumbnail of it (its thumbnail thread can
+        // deadlock the Open click), and it is encoded as PNG.
+        private readonly string picked = Path.GetFullPath("pick");
+        private readonly string imgFolder = Path.Combine(Application.StartupPath, "img");
 
         public Form1Tests()
         {
             Directory.CreateDirectory("d:");
-            Directory.CreateDirectory(Path.Combine(Application.StartupPath, "img"));
             File.Delete(TextFile);
-            File.Delete(Path.Combine(Application.StartupPath, "img", "pick.bmpx"));
+            if (Directory.Exists(this.imgFolder))
+            {
+                Directory.Delete(this.imgFolder, true);
+            }
             using (Bitmap bitmap = new Bitmap(30, 20))
             {
                 bitmap.Save(this.picked, ImageFormat.Bmp);
@@ -69,8 +72,14 @@ namespace 图片转换
                 }
             };
             timer.Start();
-            ((Button)form.Controls[button]).PerformClick();
-            timer.Stop();
+            try
+            {
+                ((Button)form.Controls[button]).PerformClick();
+            }
+            finally
+            {
+                timer.Stop();
+            }
             return box;
         }
 
@@ -90,12 +99,12 @@ namespace 图片转换
                 MemoryStream stream = new MemoryStream();
                 using (Image image = Image.FromFile(this.picked))
                 {
-                    image.Save(stream, ImageFormat.Bmp);
+                    image.Save(stream, ImageFormat.Png);
                 }
                 byte[] expected = stream.ToArray();
                 Assert.Equal(Convert.ToBase64String(expected), File.ReadAllText(TextFile).Trim());
                 Assert.Equal(expected, form.UTF8);
-                Assert.Equal("pick.bmpx", form.ImageName);
+                Assert.Equal("pick", form.ImageName);
             }
         }
 
@@ -118,20 +127,31 @@ namespace 图片转换
                 Assert.Equal(ImageFormat.Bmp, form.getimagetype("bmp"));
                 Assert.Equal(ImageFormat.Gif, form.getimagetype("GIF"));
                 Assert.Equal(ImageFormat.Jpeg, form.getimagetype("jPg"));
-                Assert.Equal(ImageFormat.MemoryBmp, form.getimagetype("png"));
+                Assert.Equal(ImageFormat.Jpeg, form.getimagetype("jpeg"));
+                Assert.Equal(ImageFormat.Png, form.getimagetype("png"));
             }
         }
 
         [Fact]
         public void ShowDisplaysAndSavesCopy()
         {
-            using (Form1 form = this.ShowAndPick())
+            using (Form1 unpicked = new Form1())
             {
-                Click(form, "button2", null);
-                Assert.Equal(new Size(30, 20), ((PictureBox)form.Controls["pictureBox1"]).Image.Size);
-                using (Image copy = Image.FromFile(Path.Combine(Application.StartupPath, "img", form.ImageName)))
+                unpicked.Show();
+                // Nothing written yet: shows nothing.
+                Click(unpicked, "button2", null);
+                using (Form1 form = this.ShowAndPick())
                 {
-                    Assert.Equal(new Size(30, 20), copy.Size);
+                    // No pick in this session: shows the picture, saves no copy.
+                    Click(unpicked, "button2", null);
+                    Assert.Equal(new Size(30, 20), ((PictureBox)unpicked.Controls["pictureBox1"]).Image.Size);
+                    Assert.False(Directory.Exists(this.imgFolder));
+                    Click(form, "button2", null);
+                    Assert.Equal(new Size(30, 20), ((PictureBox)form.Controls["pictureBox1"]).Image.Size);
+                    using (Image copy = Image.FromFile(Path.Combine(this.imgFolder, form.ImageName)))
+                    {
+                        Assert.Equal(new Size(30, 20), copy.Size);
+                    }
                 }
             }
         }
@@ -141,6 +161,8 @@ namespace 图片转换
         {
             using (Form1 form = this.ShowAndPick())
             {
+                // No copy saved yet: copies nothing.
+                Click(form, "button3", null);
                 Click(form, "button2", null);
                 Click(form, "button3", null);
                 // Flushes the selection ownership to the X server before another client asks.
