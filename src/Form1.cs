@@ -13,7 +13,7 @@ namespace 图片转换
         private Button button2;
         private Button button3;
         private PictureBox pictureBox1;
-        private  string Filepatch;
+        private string FilePath;
         private  string Filekname;
         public byte[] UTF8;
         private Container components = null;
@@ -85,18 +85,18 @@ namespace 图片转换
             OpenFileDialog dialog = new OpenFileDialog();
             if (dialog.ShowDialog() == DialogResult.OK)
             {
-                this.Filepatch = dialog.FileName.ToString();
-                this.Filekname = Path.GetExtension(this.Filepatch).TrimStart('.');
-                int index = this.Filepatch.LastIndexOf(Path.DirectorySeparatorChar) + 1;
-                this.ImageName = this.Filepatch.Substring(index);
+                this.FilePath = dialog.FileName.ToString();
+                this.Filekname = Path.GetExtension(this.FilePath).TrimStart('.');
+                int index = this.FilePath.LastIndexOf(Path.DirectorySeparatorChar) + 1;
+                this.ImageName = this.FilePath.Substring(index);
             }
             // Also reached when the dialog is cancelled; a path from an earlier pick is then
             // converted again.
-            if (string.IsNullOrEmpty(this.Filepatch))
+            if (string.IsNullOrEmpty(this.FilePath))
             {
                 return;
             }
-            Image image = Image.FromFile(this.Filepatch);
+            Image image = Image.FromFile(this.FilePath);
             MemoryStream stream = new MemoryStream();
             image.Save(stream, this.getimagetype(this.Filekname));
             image.Dispose();
