@@ -14,7 +14,7 @@ namespace 图片转换
         private Button button3;
         private PictureBox pictureBox1;
         private string FilePath;
-        private  string Filekname;
+        private string FileExtension;
         public byte[] UTF8;
         private Container components = null;
         public string ImageName = string.Empty;
@@ -86,7 +86,7 @@ namespace 图片转换
             if (dialog.ShowDialog() == DialogResult.OK)
             {
                 this.FilePath = dialog.FileName.ToString();
-                this.Filekname = Path.GetExtension(this.FilePath).TrimStart('.');
+                this.FileExtension = Path.GetExtension(this.FilePath).TrimStart('.');
                 int index = this.FilePath.LastIndexOf(Path.DirectorySeparatorChar) + 1;
                 this.ImageName = this.FilePath.Substring(index);
             }
@@ -98,7 +98,7 @@ namespace 图片转换
             }
             Image image = Image.FromFile(this.FilePath);
             MemoryStream stream = new MemoryStream();
-            image.Save(stream, this.getimagetype(this.Filekname));
+            image.Save(stream, this.getimagetype(this.FileExtension));
             image.Dispose();
             byte[] buffer = stream.ToArray();
             this.UTF8 = buffer;
@@ -109,9 +109,9 @@ namespace 图片转换
             MessageBox.Show(@"成功保存！--d://测试流.txt");
         }
 
-        public System.Drawing.Imaging.ImageFormat getimagetype(string kname)
+        public System.Drawing.Imaging.ImageFormat getimagetype(string extension)
         {
-            switch (kname.ToUpper())
+            switch (extension.ToUpper())
             {
                 case "BMP":
                     return System.Drawing.Imaging.ImageFormat.Bmp;
